@@ -18,6 +18,11 @@ namespace SmartAlarm.Tests
 			return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 		}
 
+		static void Call(object form, string method, params object[] args)
+		{
+			form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+		}
+
 		static void Click(object form, string menuItem)
 		{
 			Field<MenuItem>(form, menuItem).PerformClick();
@@ -117,6 +122,27 @@ namespace SmartAlarm.Tests
 			Assert.Equal(new object[] {"2", "0", new TimeSpan(21, 15, 0).Ticks.ToString()}, alarms[1].ItemArray.Take(3));
 			Assert.True(Convert.ToBoolean(alarms[1]["Enabled"]));
 			Assert.Equal("1", alarms[0]["Days"]);
+		}
+
+		[Fact]
+		public void ListShowsEveryAlarmAndFollowsNew()
+		{
+			MainWin win = new MainWin();
+			ShowOver(win, Alarm(1, "1", new TimeSpan(7, 0, 0), false, true), Alarm(2, "5", new TimeSpan(8, 0, 0), true, true));
+			ListView list = Field<ListView>(win, "lstAlarms");
+			Assert.Equal(new[] {"Alarm 1", "Alarm 2"}, Listed(win));
+			Assert.True(list.Items[1].Bounds.Width > 0);
+
+			list.Items[1].Selected = true;
+			Assert.True(Field<MenuItem>(win, "mnuEdit").Enabled && Field<MenuItem>(win, "mnuDelete").Enabled);
+
+			frmAlarmOptions newAlarm = new frmAlarmOptions();
+			newAlarm.Show();
+			Tick(newAlarm, "chkWednesday");
+			Click(newAlarm, "mnuOK");
+			Call(win, "FetchAlarmData");
+			Assert.Equal(new[] {"Alarm 1", "Alarm 2", "Alarm 3"}, Listed(win));
+			win.Close();
 		}
 
 		[Fact]

@@ -23,6 +23,7 @@ using System.Reflection;
 		private System.Windows.Forms.MenuItem mnuDelete;
 		private System.Windows.Forms.MenuItem mnuExit;
 		private System.Windows.Forms.ListView lstAlarms;
+		private System.Windows.Forms.ColumnHeader columnHeader1;
 		private System.Windows.Forms.MenuItem mnuEdit;
 		private System.Windows.Forms.Timer timerNotify;
 		private System.Windows.Forms.Timer timerAlarm;
@@ -55,6 +56,7 @@ using System.Reflection;
 		{
 			this.timerAlarm = new System.Windows.Forms.Timer();
 			this.lstAlarms = new System.Windows.Forms.ListView();
+			this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
 			this.mainAppMenu = new System.Windows.Forms.MainMenu();
 			this.mnuNew1 = new System.Windows.Forms.MenuItem();
 			this.mnuMenu = new System.Windows.Forms.MenuItem();
@@ -69,11 +71,17 @@ using System.Reflection;
 			// 
 			// lstAlarms
 			// 
+			this.lstAlarms.Columns.Add(this.columnHeader1);
 			this.lstAlarms.Location = new System.Drawing.Point(8, 8);
 			this.lstAlarms.Size = new System.Drawing.Size(144, 160);
 			this.lstAlarms.View = System.Windows.Forms.View.Details;
 			this.lstAlarms.ItemActivate += new System.EventHandler(this.lstAlarms_ItemActivate);
 			this.lstAlarms.SelectedIndexChanged += new System.EventHandler(this.lstAlarms_SelectedIndexChanged);
+			// 
+			// columnHeader1
+			// 
+			this.columnHeader1.Text = "Alarms";
+			this.columnHeader1.Width = 140;
 			// 
 			// mainAppMenu
 			// 
