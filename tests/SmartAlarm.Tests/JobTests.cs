@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -164,6 +165,28 @@ namespace SmartAlarm.Tests
 			ShowOver(win);
 			Click(win, "mnuExit");
 			Assert.True(win.IsDisposed);
+		}
+
+		[Fact]
+		public void NotifyGoesOffForTodaysNextAlarmAndDisablesItUnlessRecurring()
+		{
+			foreach(bool recurring in new[] {false, true})
+			{
+				while(DateTime.Now.TimeOfDay > new TimeSpan(23, 59, 58)) {Thread.Sleep(500);}
+				DateTime now = DateTime.Now;
+				TimeSpan at = TimeSpan.FromTicks(Math.Min(now.TimeOfDay.Ticks + 3 * TimeSpan.TicksPerMinute, TimeSpan.TicksPerDay - 1));
+				MainWin win = new MainWin();
+				ShowOver(win, Alarm(1, ((int)now.DayOfWeek).ToString(), at, recurring, true));
+				System.Windows.Forms.Timer timerNotify = Field<System.Windows.Forms.Timer>(win, "timerNotify");
+				Assert.True(timerNotify.Enabled);
+				Assert.InRange(timerNotify.Interval, 1, 2 * 60000);
+				Assert.Equal(1, Field<int>(win, "nextAlarmUp"));
+
+				Assert.True(File.Exists(Field<string>(win, "AppPath") + "SDAlarmExec.exe"));
+				Call(win, "timerNotify_Tick", null, EventArgs.Empty);
+				Assert.Equal(recurring, Convert.ToBoolean(Alarms(win)[0]["Enabled"]));
+				win.Close();
+			}
 		}
 	}
 }
