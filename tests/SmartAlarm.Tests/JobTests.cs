@@ -172,21 +172,34 @@ namespace SmartAlarm.Tests
 		{
 			foreach(bool recurring in new[] {false, true})
 			{
-				while(DateTime.Now.TimeOfDay > new TimeSpan(23, 59, 58)) {Thread.Sleep(500);}
+				while(DateTime.Now.TimeOfDay > new TimeSpan(23, 59, 58) || DateTime.Now.TimeOfDay < TimeSpan.FromMinutes(1)) {Thread.Sleep(500);}
 				DateTime now = DateTime.Now;
-				TimeSpan at = TimeSpan.FromTicks(Math.Min(now.TimeOfDay.Ticks + 3 * TimeSpan.TicksPerMinute, TimeSpan.TicksPerDay - 1));
+				string today = ((int)now.DayOfWeek).ToString();
+				TimeSpan at = TimeSpan.FromTicks(Math.Min(now.TimeOfDay.Ticks + 30 * TimeSpan.TicksPerSecond, TimeSpan.TicksPerDay - 1));
 				MainWin win = new MainWin();
-				ShowOver(win, Alarm(1, ((int)now.DayOfWeek).ToString(), at, recurring, true));
+				// Alarms 2 and 3 were earlier today: their tick counts have a digit fewer, so as text they sort after alarm 1.
+				ShowOver(win, Alarm(1, today, at, recurring, true),
+					Alarm(2, today, TimeSpan.FromTicks(at.Ticks / 10 + 1), false, true), Alarm(3, today, TimeSpan.FromTicks(at.Ticks / 10 + 2), false, true));
 				System.Windows.Forms.Timer timerNotify = Field<System.Windows.Forms.Timer>(win, "timerNotify");
 				Assert.True(timerNotify.Enabled);
-				Assert.InRange(timerNotify.Interval, 1, 2 * 60000);
+				Assert.InRange(timerNotify.Interval, 1, 60000);
 				Assert.Equal(1, Field<int>(win, "nextAlarmUp"));
 
 				Assert.True(File.Exists(Field<string>(win, "AppPath") + "SDAlarmExec.exe"));
 				Call(win, "timerNotify_Tick", null, EventArgs.Empty);
 				Assert.Equal(recurring, Convert.ToBoolean(Alarms(win)[0]["Enabled"]));
+				// Handed on to go off within the minute, no alarm is handed on again before then.
+				Assert.False(timerNotify.Enabled);
 				win.Close();
 			}
+
+			MainWin deleting = new MainWin();
+			ShowOver(deleting, Alarm(1, ((int)DateTime.Now.DayOfWeek).ToString(), DateTime.Now.TimeOfDay.Add(TimeSpan.FromMinutes(3)), false, true));
+			Assert.True(Field<System.Windows.Forms.Timer>(deleting, "timerNotify").Enabled);
+			Field<ListView>(deleting, "lstAlarms").Items[0].Selected = true;
+			Click(deleting, "mnuDelete");
+			Assert.False(Field<System.Windows.Forms.Timer>(deleting, "timerNotify").Enabled);
+			deleting.Close();
 		}
 	}
 }

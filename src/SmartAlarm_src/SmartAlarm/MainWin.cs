@@ -13,6 +13,7 @@ using System.Reflection;
 		private string ConfigFile = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName.Replace(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].Name,"AlarmsConfig.xml");
 		private int MilliSecondsPerHour = 3600000;
 		private int nextAlarmUp = 0;
+		private DateTime runAppTime = DateTime.MinValue;
 
 		#region " Controls "
 
@@ -281,19 +282,21 @@ using System.Reflection;
 		private void GetNextNotificationInfo()
 		{
 			nextAlarmUp = 0;
+			timerNotify.Enabled = false;
 			DataSet ds = new DataSet();
 			if(File.Exists(this.ConfigFile))
 			{
 				ds.ReadXml(ConfigFile);
 				if(ds.Tables.Count != 0 && ds.Tables[0].Rows.Count != 0)
 				{
+					ds.Tables[0].Columns.Add("Ticks", System.Type.GetType("System.Int64"), "Convert(TimeInTicks, 'System.Int64')");
 					DateTime rightNow = DateTime.Now;
 					long currTimeTicks = rightNow.TimeOfDay.Ticks;
 					int dayOfWeek = (int)rightNow.DayOfWeek;
 
-					string find = "Enabled = true AND TimeInTicks >= " + currTimeTicks +
+					string find = "Enabled = true AND Ticks >= " + Math.Max(currTimeTicks, (runAppTime - rightNow.Date).Ticks) +
 						" AND Days LIKE '%" + Convert.ToString(dayOfWeek) + "%'";
-					string sort = "TimeInTicks ASC";
+					string sort = "Ticks ASC";
 					DataRow[] selRow = ds.Tables[0].Select(find,sort);
 					if(selRow.Length > 0)
 					{
@@ -328,8 +331,9 @@ using System.Reflection;
 		private void timerNotify_Tick(object sender, System.EventArgs e)
 		{
 			timerNotify.Enabled = false;
+			runAppTime = DateTime.Now.AddMinutes(1);
 			OpenNETCF.Win32.Notify.Notify.RunAppAtTime(AppPath + "SDAlarmExec.exe",
-				DateTime.Now.AddMinutes(1));
+				runAppTime);
 			ExecuteDisable();
 			GetNextNotificationInfo();
 		}
