@@ -283,6 +283,7 @@ using System.Reflection;
 		{
 			nextAlarmUp = 0;
 			timerNotify.Enabled = false;
+			timerAlarm.Interval = (int)Math.Min(MilliSecondsPerHour, (DateTime.Today.AddDays(1) - DateTime.Now).TotalMilliseconds + 1);
 			DataSet ds = new DataSet();
 			if(File.Exists(this.ConfigFile))
 			{
