@@ -108,7 +108,8 @@ namespace SmartAlarm.Tests
 		{
 			frmAlarmOptions edit = new frmAlarmOptions();
 			edit.ID = 2;
-			ShowOver(edit, Alarm(1, "1", new TimeSpan(7, 0, 0), false, true), Alarm(2, "0,6", new TimeSpan(21, 15, 0), true, false));
+			ShowOver(edit, Alarm(1, "1", new TimeSpan(7, 0, 0), false, true), Alarm(2, "0,6", new TimeSpan(21, 15, 0), true, false),
+				Alarm(10, "3", new TimeSpan(6, 0, 0), false, true));
 			Assert.Equal(new[] {false, false, false, false, false, true, true},
 				new[] {"chkMonday", "chkTuesday", "chkWednesday", "chkThursday", "chkFriday", "chkSaturday", "chkSunday"}.Select(day => Field<CheckBox>(edit, day).Checked));
 			Assert.Equal(new TimeSpan(21, 15, 0), Field<DateTimePicker>(edit, "dtAlarmTime").Value.TimeOfDay);
@@ -119,7 +120,7 @@ namespace SmartAlarm.Tests
 			Tick(edit, "chkEnabled");
 			Click(edit, "mnuOK");
 			DataRowCollection alarms = Alarms(edit);
-			Assert.Equal(2, alarms.Count);
+			Assert.Equal(3, alarms.Count);
 			Assert.Equal(new object[] {"2", "0", new TimeSpan(21, 15, 0).Ticks.ToString()}, alarms[1].ItemArray.Take(3));
 			Assert.True(Convert.ToBoolean(alarms[1]["Enabled"]));
 			Assert.Equal("1", alarms[0]["Days"]);

@@ -231,7 +231,7 @@ namespace SmartAlarm
 			if(File.Exists(ConfigFile))
 			{
 				ds.ReadXml(ConfigFile);
-				DataRow[] selRow = ds.Tables[0].Select("ID=" + this.ID);
+				DataRow[] selRow = ds.Tables[0].Select("ID='" + this.ID + "'");
 				if(selRow.Length == 1)
 				{
 					DataRow dr = selRow[0];
@@ -379,7 +379,7 @@ namespace SmartAlarm
 			else
 			{
 				isAdd = false;
-				DataRow[] selRow = ds.Tables[0].Select("ID=" + this.ID);
+				DataRow[] selRow = ds.Tables[0].Select("ID='" + this.ID + "'");
 				if(selRow.Length == 1)
 				{
 					dr = selRow[0];
