@@ -169,15 +169,15 @@ using System.Reflection;
 			this.FetchAlarmData();
 		}
 
-		private void ExecuteUpdate(int Index)
+		private void ExecuteUpdate(int ID)
 		{
 			frmAlarmOptions newAlarm = new frmAlarmOptions();
-			newAlarm.ID = Index;
+			newAlarm.ID = ID;
 			newAlarm.ShowDialog();
 			this.FetchAlarmData();
 		}
 
-		private void ExecuteDelete(int Index)
+		private void ExecuteDelete(int ID)
 		{
 			DataSet ds = new DataSet();
 			if(File.Exists(this.ConfigFile))
@@ -185,7 +185,7 @@ using System.Reflection;
 				ds.ReadXml(ConfigFile);
 				foreach(DataRow dr in ds.Tables[0].Rows)
 				{
-					if(Convert.ToInt32(dr["ID"]) == Index)
+					if(Convert.ToInt32(dr["ID"]) == ID)
 					{
 						ds.Tables[0].Rows.Remove(dr);
 						ds.AcceptChanges();
